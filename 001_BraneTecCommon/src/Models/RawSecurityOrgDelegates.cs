@@ -1,0 +1,9 @@
+using System;
+
+namespace BraneTec.Common.Models
+{
+    public class RawSecurityOrgDelegates
+    {
+        public Guid org_group { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BraneTec.Common.Models
+{
+    public enum ScheduleDayType
+    {
+        Shift,
+        DayOff,
+        Absence,
+        Undefined
+    }
+}

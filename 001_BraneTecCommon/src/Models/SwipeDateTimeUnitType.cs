@@ -1,0 +1,7 @@
+namespace BraneTec.Common.Models
+{
+    public enum SwipeDateTimeUnitType
+    {
+        Day, Week, Month, Year, Quoter
+    }
+}

@@ -1,0 +1,11 @@
+using System.Net;
+
+namespace BraneTec.Common.Models
+{
+    public class WsReturnInfo
+    {
+        public HttpStatusCode StatusCode { get; set; }
+
+        public string ReasonPhrase { get; set; }
+    }
+}

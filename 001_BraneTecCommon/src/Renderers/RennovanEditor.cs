@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+
+namespace BraneTec.Common.Renderers
+{
+    public class RennovanEditor : Editor
+    {
+        public RennovanEditor()
+        { }
+    }
+}

@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+
+namespace BraneTec.Common.Renderers
+{
+    public class RennovanEntry : Entry
+    {
+        public RennovanEntry()
+        { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BraneTec.Common.Services.Push
+{
+    public interface IPushNotificationRegister
+    {
+        void ExtractTokenAndRegister();
+    }
+}

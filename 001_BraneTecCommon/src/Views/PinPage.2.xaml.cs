@@ -1,0 +1,16 @@
+using BraneTec.Common.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BraneTec.Common.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PinPage : ContentPage
+    {
+
+        public PinPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

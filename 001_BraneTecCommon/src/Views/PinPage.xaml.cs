@@ -1,0 +1,45 @@
+using BraneTec.Common.core.platform;
+using BraneTec.Common.controls;
+using BraneTec.Common.services;
+using BraneTec.Common.ViewModels;
+using Plugin.DeviceOrientation;
+using Plugin.DeviceOrientation.Abstractions;
+using Splat;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BraneTec.Common.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PinPage : ContentPage
+    {
+        PinPageViewModel ViewModel { get; set; } = Locator.Current.GetService<PinPageViewModel>();
+        
+        public PinPage()
+        {
+            InitializeComponent();
+            this.BindingContext = ViewModel;
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            return true;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            DependencyService.Get<BraneTec.Common.core.platform.IPlatformNotifier>().SetStatusBarColor(ViewModel.IdentityService.StatusBarColor);
+            DependencyService.Get<IPlatformNotifier>().SetDeviceOrientation(true);
+            CrossDeviceOrientation.Current.LockOrientation(DeviceOrientations.Portrait);
+            ViewModel.DrawControls();
+        }
+
+        protected override void OnDisappearing()
+        {
+            DependencyService.Get<IPlatformNotifier>().SetDeviceOrientation(true);
+            CrossDeviceOrientation.Current.LockOrientation(DeviceOrientations.Portrait);
+        }
+    }
+}

@@ -64,7 +64,7 @@ namespace BraneTec.Common
             // built earlier are dropped.
             if (!Locator.CurrentMutable.HasRegistration(typeof(IIdentityService)) || force)
             {
-                Locator.CurrentMutable.UnregisterAll();
+                Locator.SetLocator(new ModernDependencyResolver());
 
                 // The services are lazy singletons. The view models below are built anew on every
                 // resolve.

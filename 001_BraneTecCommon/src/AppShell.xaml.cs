@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using BraneTec.Common.core.config;
 using DevExpress.XamarinForms.Navigation;
 using BraneTec.Common.core;
 using BraneTec.Common.Services.Identity;
-using BraneTec.Common.Services.IO;
-using BraneTec.Common.Services.Net;
 using BraneTec.Common.ViewModels;
 using BraneTec.Common.Views;
 using BraneTec.Common.Views.home;
@@ -37,11 +36,12 @@ namespace BraneTec.Common
             Current.BindingContext = this;
 
             my_time.IsTabStop = false;
+            Routing.RegisterRoute("login/registration", typeof(RegistrationPage));
 
             this.IdentityService =  Locator.Current.GetService<IIdentityService>();
-            LoginPageViewModel.ActionLogin += LoginEvent;
+            PinPageViewModel.ActionLogin += LoginEvent;
             PinPage.FinishPin += PinPageOnFinishPin;
-            UserDetailPageViewModel.UpdateUserDetail += () =>
+            OptionsViewModel.UpdateUserDetail += () =>
             {
 	             RuntimeExecutor.OnPostEntry(()=>
 	             {
@@ -141,11 +141,14 @@ namespace BraneTec.Common
 	        }
         }
 
-        public ICommand ExecuteLogout => new Command(async () =>
+        public ICommand ExecuteLogout => new Command(async () => await Logout_Task());
+
+        public async Task Logout_Task()
         {
             Current.FlyoutIsPresented = false;
             await GoToAsync("///login");
-        });
+        }
+
         public ICommand ExecuteOptions => new Command(async () =>
         {
 	        Current.FlyoutIsPresented = false;

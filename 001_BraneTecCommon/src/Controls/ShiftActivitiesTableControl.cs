@@ -1,13 +1,13 @@
 using BraneTec.Common.core.events;
 using BraneTec.Common.core.extensions;
 using BraneTec.Common.Models;
-using BraneTec.Common.services.loaders;
 using BraneTec.Common.ViewModels.person;
 using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Splat;
 using Xamarin.Forms;
 
 namespace BraneTec.Common.Controls

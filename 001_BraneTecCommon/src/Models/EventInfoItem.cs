@@ -9,6 +9,7 @@ namespace BraneTec.Common.Models
     {
         private bool status;
         private FontAttributes fontAttributes;
+        private Color titleColor;
         public Guid EventId { get; set; }
         public string Context { get; set; }
         public string Title { get; set; }

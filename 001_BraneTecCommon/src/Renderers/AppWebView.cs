@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using BraneTec.Common.Services.Identity;
 using System.Net.Http;
@@ -73,6 +74,14 @@ namespace BraneTec.Common.Renderers
         public void InvokeChangeAction2(string data)
         {
             _changeAction2?.Invoke(data);
+        }
+
+        /// <summary>
+        /// Calls the page's function with the data as its argument
+        /// </summary>
+        public Task<string> Eval(string function, string data)
+        {
+            return EvaluateJavaScriptAsync($"{function}({data})");
         }
     }
 }

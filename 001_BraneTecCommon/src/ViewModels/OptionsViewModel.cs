@@ -21,6 +21,8 @@ namespace BraneTec.Common.ViewModels
 
         public ICommand ExecuteBack { get; set; }
 
+        public static event Action UpdateUserDetail;
+
         #region Ctor
 
         public OptionsViewModel()

@@ -30,6 +30,10 @@ namespace BraneTec.Common.ViewModels
 
         private bool _isKeybordEnabled, _isIndicatorEnabled;
 
+        public static event Action<PinPageViewModel, string> ActionLogin;
+
+        public int AttemptsLeft { get; set; }
+
         private IRoutingService NavigationService { get; } =
             Locator.Current.GetService<IRoutingService>();
 
@@ -192,7 +196,7 @@ namespace BraneTec.Common.ViewModels
 
         private void Register()
         {
-            NavigationService.NavigateTo(path: "/login/registration");
+            NavigationService.NavigateTo("/login/registration");
         }
 
         private async void ProcessKeyPressed(object sender)

@@ -1,6 +1,5 @@
+using System;
 using BraneTec.Common.core.platform;
-using BraneTec.Common.controls;
-using BraneTec.Common.services;
 using BraneTec.Common.ViewModels;
 using Plugin.DeviceOrientation;
 using Plugin.DeviceOrientation.Abstractions;
@@ -15,6 +14,8 @@ namespace BraneTec.Common.Views
     public partial class PinPage : ContentPage
     {
         PinPageViewModel ViewModel { get; set; } = Locator.Current.GetService<PinPageViewModel>();
+
+        internal static event Action<PinPageViewModel, string> FinishPin;
         
         public PinPage()
         {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DevExpress.XamarinForms.Core;
 using DevExpress.XamarinForms.Navigation;
-using BraneTec.Common.Extensions;
 using BraneTec.Common.ViewModels;
 using Splat;
 using Xamarin.CommunityToolkit.Extensions;

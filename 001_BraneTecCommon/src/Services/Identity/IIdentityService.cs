@@ -3,6 +3,7 @@ using BraneTec.Common.Models;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace BraneTec.Common.Services.Identity
 {
@@ -37,6 +38,16 @@ namespace BraneTec.Common.Services.Identity
         RouteInfo RouteInfo { get; set; }
         bool IsAuthenticated { get; set; }
         bool IsSigningIn { get; set; }
+
+        Color MainBackgroundColor { get; }
+
+        Color MainTextColor { get; }
+
+        Color StatusBarColor { get; }
+
+        Color IconColor { get; }
+
+        Color SelectedIconColor { get; }
 
         Task Init(DateTime viewDate = default(DateTime));
 

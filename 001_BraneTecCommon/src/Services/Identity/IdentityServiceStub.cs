@@ -5,7 +5,6 @@ using BraneTec.Common.core.extensions;
 using BraneTec.Common.core.security;
 using BraneTec.Common.core.utils;
 using BraneTec.Common.Models;
-using BraneTec.Common.Services.Api;
 using BraneTec.Common.Services.Data;
 using Newtonsoft.Json;
 using System;
@@ -120,6 +119,16 @@ namespace BraneTec.Common.Services.Identity
         public DateTime ViewDate { get; set; }
 
         public RouteInfo RouteInfo { get; set; }
+
+        public Color MainBackgroundColor { get; private set; }
+
+        public Color MainTextColor { get; private set; }
+
+        public Color StatusBarColor { get; private set; }
+
+        public Color IconColor { get; private set; }
+
+        public Color SelectedIconColor { get; private set; }
 
         public async Task Init(DateTime viewDate = new DateTime())
         {

@@ -1,5 +1,4 @@
 using BraneTec.Common.core.extensions;
-using BraneTec.Common.core.services;
 using BraneTec.Common.Models;
 using BraneTec.Common.Services.Routing;
 using Plugin.Connectivity;

@@ -1,3 +1,4 @@
+using BraneTec.Common.core.config;
 using BraneTec.Common.core.extensions;
 using BraneTec.Common.Models;
 using BraneTec.Common.Services.Routing;

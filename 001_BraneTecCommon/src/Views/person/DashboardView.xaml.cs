@@ -7,7 +7,6 @@ using BraneTec.Common.Services.Identity;
 using BraneTec.Common.Services.Routing;
 using BraneTec.Common.ViewModels;
 using BraneTec.Common.ViewModels.home;
-using BraneTec.Common.Views.about;
 using Splat;
 using System;
 using Xamarin.Forms;

@@ -6,6 +6,7 @@ using BraneTec.Common.Renderers;
 using BraneTec.Common.Services.Identity;
 using BraneTec.Common.Services.Routing;
 using BraneTec.Common.ViewModels.person;
+using Splat;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Device = Xamarin.Forms.Device;

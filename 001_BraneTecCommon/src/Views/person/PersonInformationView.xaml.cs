@@ -2,6 +2,7 @@ using BraneTec.Common.core.events;
 using BraneTec.Common.Services.Identity;
 using BraneTec.Common.Services.Routing;
 using System;
+using Splat;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,14 +1,11 @@
 using System;
 using System.Globalization;
 using DevExpress.XamarinForms.CollectionView;
-using BraneTec.Common.Client;
 using BraneTec.Common.core.events;
-using BraneTec.Common.Enums;
 using BraneTec.Common.Models;
 using BraneTec.Common.Renderers;
 using BraneTec.Common.Services.Identity;
 using BraneTec.Common.Services.Routing;
-using BraneTec.Common.ViewModels.flow_runner;
 using BraneTec.Common.ViewModels.person;
 using Newtonsoft.Json;
 using Splat;
@@ -66,7 +63,7 @@ namespace BraneTec.Common.Views.person
             {
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {
-                    var data = new SelectedGroupPersonObject()
+                    var data = new GroupPersonObject()
                     {
                         cls = "fa fa-bars",
                         data = IdentityService.CurrentProfile.SelectedPerson,

@@ -1,6 +1,4 @@
 using System;
-using Xamarin.CommunityToolkit.Core;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -9,7 +7,6 @@ namespace BraneTec.Common.Views.person
     using core;
     using core.config;
     using core.events;
-    using extensions;
     using Services.Data;
     using Services.Identity;
     using Services.Routing;

@@ -1,0 +1,9 @@
+namespace BraneTec.Common.Views
+{
+    public enum ToastType
+    {
+        Success,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,10 @@
+namespace BraneTec.Common.core.events
+{
+    public enum ActivityDayType
+    {
+        Activity,
+        Absence,
+        Overtime,
+        DayOff
+    }
+}

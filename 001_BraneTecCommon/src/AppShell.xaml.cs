@@ -33,7 +33,6 @@ namespace BraneTec.Common
             FlyoutBehavior = FlyoutBehavior.Locked;
 
             BindingContext = this;
-            Current.BindingContext = this;
 
             my_time.IsTabStop = false;
             Routing.RegisterRoute("login/registration", typeof(RegistrationPage));

@@ -32,7 +32,12 @@ namespace BraneTec.Common.ViewModels
 
         public static event Action<PinPageViewModel, string> ActionLogin;
 
-        public int AttemptsLeft { get; set; }
+        private const int PinAttempts = 3;
+
+        /// <summary>
+        /// Wrong PINs left before the PIN entry is started over
+        /// </summary>
+        public int AttemptsLeft { get; set; } = PinAttempts;
 
         private IRoutingService NavigationService { get; } =
             Locator.Current.GetService<IRoutingService>();
@@ -41,7 +46,7 @@ namespace BraneTec.Common.ViewModels
         public PinPageViewModel()
         {
             ExecuteRegistration = new Command(Register);
-            KeyPressed = new Command<object>(ProcessKeyPressed);
+            KeyPressed = new Command<object>(ProcessKeyPressed, _ => IsKeyboardEnabled);
 
             if (Connectivity.NetworkAccess == NetworkAccess.None ||
                 Connectivity.NetworkAccess == NetworkAccess.Unknown)
@@ -140,7 +145,11 @@ namespace BraneTec.Common.ViewModels
         public bool IsKeyboardEnabled
         {
             get => _isKeybordEnabled;
-            set => SetProperty(ref _isKeybordEnabled, value);
+            set
+            {
+                SetProperty(ref _isKeybordEnabled, value);
+                ((Command)KeyPressed).ChangeCanExecute();
+            }
         }
 
         public bool IsIndicatorEnabled
@@ -164,6 +173,7 @@ namespace BraneTec.Common.ViewModels
             PText0 = PText1 = PText2 = PText3 = string.Empty;
             Password = string.Empty;
             PassPosition = 0;
+            AttemptsLeft = PinAttempts;
 
             await IdentityService.Init().ConfigureAwait(true);
 
@@ -303,6 +313,8 @@ namespace BraneTec.Common.ViewModels
                     case HttpStatusCode.Accepted:
                         MessagingCenter.Send(this, "PersonInfo", IdentityService.PersonInfo);
                         MessagingCenter.Send(this, "AuthFunctions", "AuthFunctions");
+                        ActionLogin?.Invoke(this, "AuthFunctions");
+                        PinPage.OnFinishPin(this, "AuthFunctions");
 
                         DependencyService.Get<IPlatformNotifier>().SetStatusBarColor(Color.FromHex("#858295"));
 
@@ -320,6 +332,7 @@ namespace BraneTec.Common.ViewModels
                         IsKeyboardEnabled = true;
                         ErrorInfo = wsResponse.ReasonPhrase;
                         ToastView.Instance.ShowToast(ErrorInfo, ToastType.Warning);
+                        if (--AttemptsLeft <= 1) PinPage.OnFinishPin(this, ErrorInfo);
                         break;
                 }
             }

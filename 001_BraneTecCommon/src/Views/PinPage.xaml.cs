@@ -16,6 +16,8 @@ namespace BraneTec.Common.Views
         PinPageViewModel ViewModel { get; set; } = Locator.Current.GetService<PinPageViewModel>();
 
         internal static event Action<PinPageViewModel, string> FinishPin;
+
+        internal static void OnFinishPin(PinPageViewModel viewModel, string info) => FinishPin?.Invoke(viewModel, info);
         
         public PinPage()
         {

@@ -19,6 +19,9 @@ using System.Net;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Application = Xamarin.Forms.Application;
+using WFMScheduleManager.Droid.Renderers;
+
+[assembly: ExportRenderer(typeof(AppWebView), typeof(AppWebViewRenderer))]
 namespace WFMScheduleManager.Droid.Renderers
 {
     /// <summary>

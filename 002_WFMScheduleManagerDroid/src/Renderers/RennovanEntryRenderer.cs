@@ -4,7 +4,7 @@ using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using WFMScheduleManager.Droid.Renderers;
-using WFMScheduleManager.Forms.Controls;
+using BraneTec.Common.Renderers;
 
 [assembly: ExportRenderer (typeof (RennovanEntry), typeof (RennovanEntryRenderer))]
 

@@ -158,6 +158,7 @@ namespace BraneTec.Common
 
                 // A default DateTime means no date was given and stands for today.
                 if (newDte.Equals(default(DateTime))) newDte = DateTime.Today;
+                _identityService.ViewDate = newDte;
 
                 if (_identityService.IsAuthenticated)
                 {

@@ -43,7 +43,7 @@ namespace BraneTec.Common.Services.Identity
             }
         }
 
-        private WsReturnInfo ReturnInfo { get; set; }
+        private WsReturnInfo ReturnInfo { get; set; } = new WsReturnInfo();
 
 
         private UserContext _userContext;
@@ -153,6 +153,8 @@ namespace BraneTec.Common.Services.Identity
                         .DeserializeObject<SelectedTeams>(CurrentProfile.Teams)
                         ?? new SelectedTeams();
                 }
+
+                IsSigningIn = HasProfile;
             }
             catch (Exception e)
             {

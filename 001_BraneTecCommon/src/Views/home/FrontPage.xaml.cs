@@ -77,6 +77,7 @@ namespace BraneTec.Common.Views.home
 
             this.ViewModel.DefaultColor = this.IdentityService.IconColor;
             this.ViewModel.SelectedColor = this.IdentityService.SelectedIconColor;
+            this.SelectView(this.schSelector.SelectedItemIndex);
         }
 
         private void TabChanged(object sender, TabChangedEventArgs selection)

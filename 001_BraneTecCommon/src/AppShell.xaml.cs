@@ -9,6 +9,7 @@ using BraneTec.Common.Services.Identity;
 using BraneTec.Common.ViewModels;
 using BraneTec.Common.Views;
 using BraneTec.Common.Views.home;
+using BraneTec.Common.Views.options;
 using BraneTec.Common.Views.person;
 using Splat;
 using Xamarin.Forms;
@@ -36,6 +37,7 @@ namespace BraneTec.Common
 
             my_time.IsTabStop = false;
             Routing.RegisterRoute("login/registration", typeof(RegistrationPage));
+            Routing.RegisterRoute("options", typeof(ApplicationSettingsPage));
 
             this.IdentityService =  Locator.Current.GetService<IIdentityService>();
             PinPageViewModel.ActionLogin += LoginEvent;

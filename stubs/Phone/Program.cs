@@ -82,17 +82,23 @@ static class Phone
         }
     }
 
-    /// <summary>Waits (at most 15 s) until the looper has been quiet for half a second with no HTTP request in flight and no
-    /// web view on screen loading.</summary>
+    /// <summary>Waits (at most 15 s) until the looper has been quiet for half a second with no HTTP request in flight, no
+    /// web view of the page loading and the screen unchanged over that time.</summary>
     private static void Settle()
     {
         var watch = Stopwatch.StartNew();
+        var last = "";
         while (watch.Elapsed < TimeSpan.FromSeconds(15))
         {
             Thread.Sleep(50);
-            if (Loop.Quiet >= TimeSpan.FromMilliseconds(500) && _httpInFlight <= 0 &&
-                !Loop.Invoke(() => WebViews(Platform.OnScreen(false, true)).Any(w => w.IsLoading), false))
+            if (Loop.Quiet < TimeSpan.FromMilliseconds(500) || _httpInFlight > 0 ||
+                Loop.Invoke(() => WebViews(Platform.OnScreen(false, true)).Any(w => w.IsLoading), false))
+                continue;
+            var screen = Loop.Invoke(Screen, false);
+            if (screen == last)
                 return;
+            last = screen;
+            Thread.Sleep(450);
         }
     }
 

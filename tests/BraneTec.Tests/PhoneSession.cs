@@ -128,12 +128,24 @@ namespace BraneTec.Tests
             return screen.ToString();
         }
 
+        /// <summary>Looks at the screen again, a second apart, until it shows the text (work off the main loop, such as the
+        /// database, can outlast the phone's wait).</summary>
+        public string Until(string text, string screen = "")
+        {
+            for (var i = 0; i < 10 && !screen.Contains(text); i++)
+            {
+                Thread.Sleep(1000);
+                screen = Send("screen");
+            }
+            return screen;
+        }
+
         /// <summary>Registers the person by the server's QR text and sets the PIN.</summary>
         public string Register(ServerFixture server, string firstName, string pin)
         {
             Send("tap qr_scan_black_32_32.png");
             Send("scan " + server.Qr(firstName));
-            return EnterPin(pin);
+            return Until("route: //main/home", EnterPin(pin));
         }
 
         public string EnterPin(string pin)

@@ -49,7 +49,7 @@ namespace BraneTec.Tests
             phone.EnterPin("19");
             screen = phone.Send("tap B");
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, @"^  \*$", System.Text.RegularExpressions.RegexOptions.Multiline));
-            screen = phone.EnterPin("234");
+            screen = phone.Until("Здравствуйте, Иван", phone.EnterPin("234"));
 
             Assert.Contains("route: //main/home", screen);
             Assert.Contains("/Dashboard/Home?timezone=Europe%2FMoscow", screen);
@@ -84,7 +84,7 @@ namespace BraneTec.Tests
             Assert.Contains("Анна, ", screen);
             Assert.Contains("Введите  PIN - код", screen);
 
-            screen = phone.EnterPin("2468");
+            screen = phone.Until("route: //main/home", phone.EnterPin("2468"));
             Assert.Contains("route: //main/home", screen);
             Assert.Contains("Здравствуйте, Анна", screen);
         }
@@ -98,7 +98,7 @@ namespace BraneTec.Tests
             phone.Dispose();
 
             using var later = new PhoneSession(_server, folder);
-            var screen = later.EnterPin("1111");
+            var screen = later.Until("toast:", later.EnterPin("1111"));
             Assert.Contains("route: //login", screen);
             Assert.Contains("toast: Введен неверный PIN - код", screen);
             Assert.DoesNotContain("  *", screen);

@@ -23,6 +23,8 @@ namespace BraneTec.Common.ViewModels
 
         public static event Action UpdateUserDetail;
 
+        internal static void OnUpdateUserDetail() => UpdateUserDetail?.Invoke();
+
         #region Ctor
 
         public OptionsViewModel()

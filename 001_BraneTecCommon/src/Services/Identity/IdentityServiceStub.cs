@@ -347,6 +347,7 @@ namespace BraneTec.Common.Services.Identity
                     middle_name = statusEo.PersonIdentity.middle_name,
                     org_code = statusEo.PersonIdentity.org_id
                 };
+                ViewModels.OptionsViewModel.OnUpdateUserDetail();
 
                 ApplicationParameters = statusEo.ApplicationParameters;
                 ApplicationControlSet = statusEo.ApplicationControlSets;

@@ -160,7 +160,13 @@ namespace BraneTec.Common.ViewModels.person
         public PersonDayTemplate PersonDay
         {
             get => _personDay;
-            set => SetProperty(ref _personDay, value);
+            set
+            {
+                SetProperty(ref _personDay, value);
+                ShiftCategoryDescription = value?.ShiftCategoryDescription;
+                ShiftStartTime = $"{value?.ShiftStartTime:HH:mm}";
+                ShiftEndTime = $"{value?.ShiftEndTime:HH:mm}";
+            }
         }
     }
 }

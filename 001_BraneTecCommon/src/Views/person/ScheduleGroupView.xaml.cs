@@ -63,6 +63,13 @@ namespace BraneTec.Common.Views.person
             {
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {
+                    var person = JsonConvert.DeserializeObject<SelectedGroupPersonObject>(dateInfo).PersonDay;
+                    ViewModel.PersonDay = person;
+                    IdentityService.CurrentProfile.SelectedPerson = person.PersonCode;
+                    IdentityService.CurrentProfile.SelectedAdAccount = person.AdAccount;
+                    IdentityService.CurrentProfile.SelectedPersonName = $"{person.LastName} {person.FirstName} {person.MiddleName}";
+                    await IdentityService.SaveUserProfile();
+
                     var data = new GroupPersonObject()
                     {
                         cls = "fa fa-bars",

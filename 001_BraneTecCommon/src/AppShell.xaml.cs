@@ -111,6 +111,17 @@ namespace BraneTec.Common
 
 	        }
 
+	        // g) Отчеты сервера, заработок по часовой ставке, отсутствия: страницы поверх main/home
+	        foreach (var set in IdentityService.ApplicationControlSet.Where(s => s.ControlSet == "DynamicReport"))
+	        {
+		        var route = set.ApplicationRoute.Split('/').Last();
+		        Routing.UnRegisterRoute(route);
+		        Routing.RegisterRoute(route, typeof(Views.reports.DynamicReport));
+	        }
+	        Routing.UnRegisterRoute("hour_rate");
+	        Routing.UnRegisterRoute("absence");
+	        Routing.RegisterRoute("hour_rate", typeof(Views.common.OrgHourRateSalaryPage));
+	        Routing.RegisterRoute("absence", typeof(MyTimeAbsencePage));
         }
 
         protected override async void OnNavigating(ShellNavigatingEventArgs args)

@@ -154,9 +154,9 @@ class Pages(WfmData data)
 
     public string MyReport(Query q)
     {
-        var days = MonthDays(q.Date).Select(d => (d, t: data.Day(q.Me, d, q.Me))).ToList();
+        var days = MonthDays(q.Date).Select(d => (d, t: data.Day(q.Who, d, q.Me))).ToList();
         var shifts = days.Where(x => x.t.DayType == ScheduleDayType.Shift).ToList();
-        return Html("Мой отчет", [P(Name(q.Me)), P(Fmt(q.Date, "MMMM yyyy")),
+        return Html("Мой отчет", [P(Name(q.Who)), P(Fmt(q.Date, "MMMM yyyy")),
             P($"Смен: {shifts.Count}, часов: {Num(shifts.Sum(x => Hours(x.t)))}"),
             .. days.Select(x => Click(Action1, Fmt(x.d, "d MMMM"), $"{Iso(x.d)}|{data.Holiday(x.d)}|x")
                                 + P($"{x.t.ShiftCategoryShortName} {Num(Hours(x.t))} ч" + Suffix(data.Holiday(x.d)))),
@@ -167,8 +167,8 @@ class Pages(WfmData data)
 
     public string TimeAbsence(Query q)
     {
-        var team = data.Members([q.Me.Org]).ToList();
-        return Html("Отсутствия", [P("Подразделение: " + data.OrgGroups.FirstOrDefault(g => g.Id == q.Me.Org)?.Name),
+        var team = data.Members(q.Teams).ToList();
+        return Html("Отсутствия", [P("Команды: " + string.Join(", ", data.OrgGroups.Concat(data.Hierarchy).Where(g => q.Teams.Contains(g.Id)).Select(g => g.Name))),
             .. Enumerable.Range(0, 3).Select(i => q.Date.AddDays(i)).Select(d => $"<h2>{H(Fmt(d, "d MMMM, dddd") + Suffix(data.Holiday(d)))}</h2>"
                 + string.Concat(team.Select(p => P($"{Short(p)}: {Shift(data.Day(p, d, q.Me))}"))))]);
     }

@@ -34,7 +34,7 @@ namespace Android.Provider
         /// <summary>The value kept in the phone's file of that name, made on first read.</summary>
         internal static string Stored(string name, Func<string> make)
         {
-            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "phone");
+            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "phone");
             var file = Path.Combine(dir, name);
             if (File.Exists(file))
                 return File.ReadAllText(file);

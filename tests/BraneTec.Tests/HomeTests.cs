@@ -94,6 +94,9 @@ namespace BraneTec.Tests
                 Assert.Contains("item: \\uF784 Неделя", flyout);
                 Assert.DoesNotContain("Расписание Группы", flyout);
                 Assert.DoesNotContain("Мой Отчет", flyout);
+                var schedule = anna.Send("tap Расписание");
+                Assert.Contains("  Месяц\n", schedule);
+                Assert.DoesNotContain("  Группа\n", schedule);
             }
 
             using var phone = SignedIn("Иван");

@@ -66,29 +66,50 @@ namespace Android.App
     public enum PendingIntentFlags
     {
         OneShot = 0x40000000,
+        UpdateCurrent = 0x08000000,
         Mutable = 0x02000000
     }
 
-    /// <summary>Holds the intent given to it and starts it when sent.</summary>
+    /// <summary>Holds a copy of the intent as it was when made (as Android does) and starts it when sent. As on Android, the
+    /// pending intent already made for a request code and activity is handed back; UpdateCurrent puts the new intent in it.</summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
+        private static readonly Dictionary<(int, Type), PendingIntent> Made = new();
         private readonly Context _context;
+        private readonly (int, Type) _key;
 
-        private PendingIntent(Context context, Intent intent, PendingIntentFlags flags)
+        private PendingIntent(Context context, (int, Type) key, PendingIntentFlags flags)
         {
             _context = context;
-            Intent = intent;
+            _key = key;
             Flags = flags;
         }
 
-        public Intent Intent { get; }
+        public Intent Intent { get; private set; }
 
         public PendingIntentFlags Flags { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent(context, intent, flags);
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (Made)
+            {
+                var key = (requestCode, intent.Component);
+                if (!Made.TryGetValue(key, out var made))
+                    Made[key] = made = new PendingIntent(context, key, flags);
+                if (made.Intent == null || flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+                    made.Intent = new Intent(intent);
+                return made;
+            }
+        }
 
-        public void Send() => _context.StartActivity(Intent);
+        /// <summary>Starts the intent; a one-shot pending intent is used up.</summary>
+        public void Send()
+        {
+            if (Flags.HasFlag(PendingIntentFlags.OneShot))
+                lock (Made)
+                    Made.Remove(_key);
+            _context.StartActivity(Intent);
+        }
     }
 
     public enum NotificationImportance

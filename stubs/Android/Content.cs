@@ -43,6 +43,15 @@ namespace Android.Content
 
         public Intent(Context context, Type component) => Component = component;
 
+        /// <summary>A copy of the intent, its extras included.</summary>
+        public Intent(Intent other)
+        {
+            Action = other.Action;
+            Component = other.Component;
+            Flags = other.Flags;
+            _extras = other.Extras;
+        }
+
         public string Action { get; set; }
 
         public Type Component { get; set; }

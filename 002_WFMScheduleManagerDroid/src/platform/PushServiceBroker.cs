@@ -211,6 +211,8 @@ namespace WFMScheduleManager.Droid.platform
                         if (hasKey)
                         {
                             intent.PutExtra(dataKeys, data[dataKeys]);
+                            // The pending intent made above copied the intent without the extra: update it.
+                            pendingIntent = PendingIntent.GetActivity(this, 100, intent, PendingIntentFlags.UpdateCurrent | ((int) Build.VERSION.SdkInt >= 31 ? PendingIntentFlags.Mutable : PendingIntentFlags.OneShot));
                             var builder = new Notification.Builder(this, NotificationChannelId)
                                 .SetContentTitle(title)
                                 .SetSmallIcon(NotificationIcon)

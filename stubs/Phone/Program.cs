@@ -82,8 +82,8 @@ static class Phone
         }
     }
 
-    /// <summary>Waits (at most 15 s) until the looper has been quiet for half a second with no HTTP request in flight and no
-    /// web view on screen loading.</summary>
+    /// <summary>Waits (at most 15 s) until the looper has been quiet for half a second with no HTTP request in flight, no
+    /// web view on screen loading and no activity indicator on screen running.</summary>
     private static void Settle()
     {
         var watch = Stopwatch.StartNew();
@@ -91,7 +91,8 @@ static class Phone
         {
             Thread.Sleep(50);
             if (Loop.Quiet >= TimeSpan.FromMilliseconds(500) && _httpInFlight <= 0 &&
-                !Loop.Invoke(() => WebViews(Platform.OnScreen(false, true)).Any(w => w.IsLoading), false))
+                !Loop.Invoke(() => WebViews(Platform.OnScreen(false, true)).Any(w => w.IsLoading) ||
+                                   Platform.OnScreen().OfType<ActivityIndicator>().Any(a => a.IsRunning), false))
                 return;
         }
     }
@@ -165,10 +166,10 @@ static class Phone
         return s.AppendLine("---").ToString();
     }
 
-    /// <summary>How an element shows on screen: a label's text, [a button], (an image), an entry's text with its colours.</summary>
+    /// <summary>How an element shows on screen: a label's text (and whether it is bold), [a button], (an image), an entry's text with its colours.</summary>
     private static string Shown(Element e) => e switch
     {
-        Label l when Text(l) is { Length: > 0 } t => Escape(t),
+        Label l when Text(l) is { Length: > 0 } t => Escape(t) + (l.FontAttributes.HasFlag(FontAttributes.Bold) ? " (bold)" : ""),
         Button b => "[" + Escape(b.Text is { Length: > 0 } ? b.Text : File(b.ImageSource)) + "]" + (b.IsEnabled ? "" : " (disabled)"),
         ImageButton b => "[" + File(b.Source) + "]",
         Image i when File(i.Source) is { } f => "(" + f + ")",

@@ -81,7 +81,8 @@ class Pages(WfmData data)
 
     public string Day(Query q) => Html("День", P(Name(q.Who)), q.TimeZone == null ? "" : P("Часовой пояс: " + q.TimeZone),
         DayFacts(q.Who, q.Date, q.Me), Pick(Action1, "Предыдущий день", q.Date.AddDays(-1)),
-        Pick(Action1, "Сегодня", DateTime.Today), Pick(Action1, "Следующий день", q.Date.AddDays(1)));
+        Pick(Action1, "Сегодня", DateTime.Today), Pick(Action1, "Следующий день", q.Date.AddDays(1)),
+        P($"Загружено в {DateTime.Now:HH:mm:ss.fff}"));
 
     public string Week(Query q)
     {

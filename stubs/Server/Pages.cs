@@ -25,7 +25,7 @@ class Pages(WfmData data)
         Enumerable.Range(0, DateTime.DaysInMonth(d.Year, d.Month)).Select(i => new DateTime(d.Year, d.Month, 1 + i));
 
     static string Html(string title, params IEnumerable<string> parts) =>
-        $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{H(title)}</title></head><body><h1>{H(title)}</h1>{string.Concat(parts)}</body></html>";
+        $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{H(title)}</title></head><body><h1>{H(title)}</h1>{string.Concat(parts)}<p>Загружено в {DateTime.Now:HH:mm:ss.fff}</p></body></html>";
 
     /// <summary>An element with a unique text whose click passes the argument (text or JSON) as a JS string literal</summary>
     static string Click(string function, string text, object argument)
@@ -81,8 +81,7 @@ class Pages(WfmData data)
 
     public string Day(Query q) => Html("День", P(Name(q.Who)), q.TimeZone == null ? "" : P("Часовой пояс: " + q.TimeZone),
         DayFacts(q.Who, q.Date, q.Me), Pick(Action1, "Предыдущий день", q.Date.AddDays(-1)),
-        Pick(Action1, "Сегодня", DateTime.Today), Pick(Action1, "Следующий день", q.Date.AddDays(1)),
-        P($"Загружено в {DateTime.Now:HH:mm:ss.fff}"));
+        Pick(Action1, "Сегодня", DateTime.Today), Pick(Action1, "Следующий день", q.Date.AddDays(1)));
 
     public string Week(Query q)
     {

@@ -49,6 +49,22 @@ namespace BraneTec.Tests
         }
 
         [Fact]
+        public void TheWeekAndMonthViewsReloadOnlyForPushesInTheirRange()
+        {
+            using var phone = new PhoneSession(_server);
+            phone.Register(_server, "Иван", "1234");
+            phone.Send("tap Расписание");
+            foreach (var (tab, away) in new[] { ("Неделя", 14), ("Месяц", 45) })
+            {
+                var loaded = Loaded(phone.Send("tap " + tab));
+                var screen = phone.Send(Push("PersonAssignmentPushInfo", Guid.NewGuid(), tab + " позже", DateTime.Today.AddDays(away)));
+                Assert.Equal(loaded, Loaded(screen));
+                screen = phone.Send(Push("PersonAssignmentPushInfo", Guid.NewGuid(), tab + " сегодня", DateTime.Today));
+                Assert.NotEqual(loaded, Loaded(screen));
+            }
+        }
+
+        [Fact]
         public void TheBellListsEventsNewestFirstUnreadInBoldAndATapReadsOneAndOpensItsDay()
         {
             using var phone = new PhoneSession(_server);

@@ -50,6 +50,8 @@ namespace BraneTec.Tests
             phone.Send("tap Смирнова А. В.");
             Assert.Contains("selectedPerson=a0000000-0000-4000-8000-000000000002", phone.Send("tap День"));
             Assert.Contains("selectedPerson=a0000000-0000-4000-8000-000000000001", phone.Send("tap \\uF007"));
+            phone.Send("tap Главная");
+            Assert.Contains("selectedAdAccount=CORP%5Cipetrov", phone.Send("tap Отчет за день"));
         }
 
         [Fact]

@@ -60,7 +60,7 @@ namespace BraneTec.Tests
             var screen = phone.Send("tap Табель за месяц");
             Assert.Contains("route: //main/home/report_month", screen);
             Assert.Contains("orientation: Sensor", screen);
-            Assert.Contains($"/Report/Month?reportDate={Today:yyyy-MM-dd}&agentName= (HTTP 200)", screen);
+            Assert.Contains($"/Report/Month?reportDate={Today:yyyy-MM-dd}&agentName={Uri.EscapeDataString("Петров Иван Сергеевич")}&selectedAdAccount=CORP%5Cipetrov (HTTP 200)", screen);
             Assert.Contains("Петров Иван Сергеевич", screen);
 
             Assert.Contains($"reportDate={before:yyyy-MM-dd}", phone.Send("tap Предыдущий месяц"));

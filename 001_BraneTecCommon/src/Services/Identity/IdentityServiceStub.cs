@@ -365,6 +365,8 @@ namespace BraneTec.Common.Services.Identity
                     CurrentProfile = new UserProfile
                     {
                         SelectedPerson = UserContext.PersonCode,
+                        SelectedAdAccount = statusEo.PersonIdentity.ad_account,
+                        SelectedPersonName = $"{PersonInfo.last_name} {PersonInfo.first_name} {PersonInfo.middle_name}",
                         IsTalmevik = UserContext.IsTalmevik,
                         Teams = JsonConvert.SerializeObject(Teams),
 
@@ -396,6 +398,8 @@ namespace BraneTec.Common.Services.Identity
                     Teams = outTeams;
 
                     CurrentProfile.SelectedPerson = UserContext.PersonCode;
+                    CurrentProfile.SelectedAdAccount = statusEo.PersonIdentity.ad_account;
+                    CurrentProfile.SelectedPersonName = $"{PersonInfo.last_name} {PersonInfo.first_name} {PersonInfo.middle_name}";
                     CurrentProfile.AccessCode =
                         CryptFunctions.Current.StringToEString(UserContext.Pin, true);
                     CurrentProfile.IsTalmevik = UserIdentity.PersonIdentity.is_talmevik;

@@ -196,6 +196,8 @@ namespace BraneTec.Common.Views.person
             try
             {
                 IdentityService.CurrentProfile.SelectedPerson = IdentityService.CurrentProfile.PersonCode;
+                IdentityService.CurrentProfile.SelectedAdAccount = IdentityService.UserIdentity.PersonIdentity.ad_account;
+                IdentityService.CurrentProfile.SelectedPersonName = $"{IdentityService.PersonInfo.last_name} {IdentityService.PersonInfo.first_name} {IdentityService.PersonInfo.middle_name}";
                 await IdentityService.SaveUserProfile();
                 SyncContent( shdlView.SelectedItemIndex );
             }

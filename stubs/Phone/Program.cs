@@ -332,11 +332,21 @@ static class Phone
             Options = new ZXing.QrCode.QrCodeEncodingOptions { Width = 480, Height = 480, Margin = 4, CharacterSet = "UTF-8" }
         };
         var matrix = writer.Encode(text);
-        var frame = new byte[matrix.Width * matrix.Height];
-        for (var y = 0; y < matrix.Height; y++)
-        for (var x = 0; x < matrix.Width; x++)
-            frame[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
-        return scanner.ProcessFrame(frame, matrix.Width, matrix.Height) == null ? "the scanner read nothing" : null;
+        var n = matrix.Width; // a QR code's frame is square
+        // as a camera keeps delivering frames, the code is handed on turned by a quarter more until one reads
+        for (var turn = 0; turn < 4; turn++)
+        {
+            var frame = new byte[n * n];
+            for (var y = 0; y < n; y++)
+            for (var x = 0; x < n; x++)
+            {
+                var (u, v) = turn switch { 0 => (x, y), 1 => (y, n - 1 - x), 2 => (n - 1 - x, n - 1 - y), _ => (n - 1 - y, x) };
+                frame[y * n + x] = matrix[u, v] ? (byte)0 : (byte)255;
+            }
+            if (scanner.ProcessFrame(frame, n, n) != null)
+                return null;
+        }
+        return "the scanner read nothing";
     }
 
     private static string Net(bool on)

@@ -365,8 +365,6 @@ namespace BraneTec.Common.Services.Identity
                     CurrentProfile = new UserProfile
                     {
                         SelectedPerson = UserContext.PersonCode,
-                        SelectedAdAccount = statusEo.PersonIdentity.ad_account,
-                        SelectedPersonName = $"{PersonInfo.last_name} {PersonInfo.first_name} {PersonInfo.middle_name}",
                         IsTalmevik = UserContext.IsTalmevik,
                         Teams = JsonConvert.SerializeObject(Teams),
 
@@ -398,12 +396,13 @@ namespace BraneTec.Common.Services.Identity
                     Teams = outTeams;
 
                     CurrentProfile.SelectedPerson = UserContext.PersonCode;
-                    CurrentProfile.SelectedAdAccount = statusEo.PersonIdentity.ad_account;
-                    CurrentProfile.SelectedPersonName = $"{PersonInfo.last_name} {PersonInfo.first_name} {PersonInfo.middle_name}";
                     CurrentProfile.AccessCode =
                         CryptFunctions.Current.StringToEString(UserContext.Pin, true);
                     CurrentProfile.IsTalmevik = UserIdentity.PersonIdentity.is_talmevik;
                 }
+
+                CurrentProfile.SelectedAdAccount = statusEo.PersonIdentity.ad_account;
+                CurrentProfile.SelectedPersonName = $"{PersonInfo.last_name} {PersonInfo.first_name} {PersonInfo.middle_name}";
 
                 await DatabaseService.SavePersonAsync(CurrentProfile)
                     .ConfigureAwait(false);

@@ -6,8 +6,10 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Provider;
 using Android.Views;
+using BraneTec.Common.Controls;
 using BraneTec.Common.core.platform;
 using BraneTec.Common.core.utils;
+using BraneTec.Common.Models;
 using BraneTec.Common.Renderers;
 using WFMScheduleManager.Droid;
 using WFMScheduleManager.Droid.platform;
@@ -97,6 +99,26 @@ namespace BraneTec.Tests
             notifier.ApplyTheme("MainTheme");
             Assert.NotEqual(0, theme);
             Assert.Equal(theme, activity.ThemeResId);
+        }
+
+        [Fact]
+        public void TheShiftLinePlacesItsActivitiesByTheWidthItIsLaidOutAt()
+        {
+            var bounds = Looper.MainLooper.Invoke(() =>
+            {
+                var start = DateTime.Today.AddHours(9);
+                var line = new ShiftLineControl
+                {
+                    PersonDay = new PersonDayTemplate
+                    {
+                        ShiftStartTime = start, ShiftEndTime = start.AddHours(8),
+                        ActivityDay = { new ActivityDayTemplate { StartTime = start.AddHours(2), EndTime = start.AddHours(4), BackgroundColor = "#00ff00" } }
+                    }
+                };
+                line.Layout(new Rectangle(0, 0, 400, 20));
+                return AbsoluteLayout.GetLayoutBounds(((AbsoluteLayout)line.Children[0]).Children[0]);
+            });
+            Assert.Equal(new Rectangle(100, 0, 100, 20), bounds);
         }
 
         [Fact]

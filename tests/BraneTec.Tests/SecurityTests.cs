@@ -23,6 +23,9 @@ namespace BraneTec.Tests
 
             var stranger = new CryptFunctions { PassPhrase = "FEDCBA9876543210FEDCBA9876543210FEDCBA98" };
             Assert.ThrowsAny<Exception>(() => stranger.ObjectFromEString<UserContext>(cipher));
+
+            var shortPass = new CryptFunctions { PassPhrase = "abc" }; // padded alike both ways
+            Assert.Equal("plain text", shortPass.StringFromEString(shortPass.StringToEString("plain text")));
         }
 
         [Fact]

@@ -75,7 +75,7 @@ namespace BraneTec.Common.Controls
             else
             {
                 await Task.Delay(200);
-                ((ShiftActivitiesTableControl)src).IsVisible = (bool)newValue;
+                ((ShiftActivitiesTableControl)src).IsVisible = ((ShiftActivitiesTableControl)src).IsShiftActivitiesTableVisible;
             }
         }
 

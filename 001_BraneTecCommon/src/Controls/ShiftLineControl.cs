@@ -9,6 +9,11 @@ namespace BraneTec.Common.Controls
 {
     public class ShiftLineControl : StackLayout
     {
+        public ShiftLineControl()
+        {
+            // The boxes are placed by the control's width: they are drawn again once it is laid out or resized.
+            SizeChanged += async (sender, args) => await DrawShiftInfo(PersonDay);
+        }
 
         public static readonly BindableProperty PersonDayProperty = BindableProperty.Create(propertyName: "PersonDay",
                                                             returnType: typeof(PersonDayTemplate),

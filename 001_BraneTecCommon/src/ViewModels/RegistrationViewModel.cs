@@ -81,7 +81,7 @@ namespace BraneTec.Common.ViewModels
                 if (tokenParts[3].EndsWith("/"))
                     tokenParts[3] = tokenParts[3].Substring(0, tokenParts[3].Length - 1);
 
-                await IdentityService.DropUserProfile().ConfigureAwait(false);
+                await IdentityService.DropUserProfile();
 
                 IdentityService.UserContext = new UserContext
                 {

@@ -89,7 +89,7 @@ namespace BraneTec.Common.Services.Data
                 var id = person.PersonCode;
                 if (id.Equals(default)) return 0;
 
-                var del = _database.DeleteAllAsync<UserProfile>().Result;
+                var del = await _database.DeleteAllAsync<UserProfile>();
                 
                 var insert = await _database.InsertAsync(person);
 

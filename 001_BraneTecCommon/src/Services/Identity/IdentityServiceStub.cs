@@ -382,7 +382,7 @@ namespace BraneTec.Common.Services.Identity
                     var outTeams =
                         JsonConvert
                             .DeserializeObject<SelectedTeams>(CurrentProfile
-                                .Teams);
+                                .Teams ?? string.Empty);
 
                     if (outTeams == null)
                     {

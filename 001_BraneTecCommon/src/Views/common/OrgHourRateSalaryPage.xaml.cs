@@ -44,6 +44,7 @@ namespace BraneTec.Common.Views.common
             if (string.IsNullOrEmpty(IdentityService.RouteInfo.ApplicationRoute))
             {
                 await NavigationService.NavigateTo("///main/home");
+                return;
             }
             IdentityService.CurrentProfile.LastView = "///" + IdentityService.RouteInfo.ApplicationRoute;
             await IdentityService.SaveUserProfile();

@@ -52,6 +52,7 @@ namespace BraneTec.Common.Views.reports
                 || string.IsNullOrEmpty(IdentityService.RouteInfo.ServiceUrl))
             {
                 await NavigationService.NavigateTo("///main/home");
+                return;
             }
 
             await IdentityService.SaveUserProfile();

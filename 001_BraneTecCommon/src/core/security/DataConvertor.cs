@@ -157,7 +157,7 @@ public abstract class DataConvertor : IDataConvertor
             try
             {
                 var rijAlg = new RijndaelManaged();
-                var pdb = DerivePass(MToSay);
+                var pdb = DerivePass(CheckPass(MToSay));
 
                 using (var aesAlg = new AesManaged())
                 {

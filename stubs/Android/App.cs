@@ -146,6 +146,10 @@ namespace Android.App
         {
             private readonly Notification _n = new Notification();
 
+            public Builder(Context context)
+            {
+            }
+
             public Builder(Context context, string channelId) => _n.ChannelId = channelId;
 
             public Builder SetContentTitle(string title) { _n.Title = title; return this; }

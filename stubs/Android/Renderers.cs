@@ -116,5 +116,8 @@ namespace Xamarin.Forms.Platform.Android
     {
         public static global::Android.Graphics.Color ToAndroid(this Color color) =>
             new global::Android.Graphics.Color((byte)(color.R * 255), (byte)(color.G * 255), (byte)(color.B * 255), (byte)(color.A * 255));
+
+        public static global::Android.Graphics.Color ToAndroid(this Color color, Color defaultColor) =>
+            (color == Color.Default ? defaultColor : color).ToAndroid();
     }
 }

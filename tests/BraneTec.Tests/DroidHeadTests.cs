@@ -92,8 +92,8 @@ namespace BraneTec.Tests
         public void PageAndHttpErrorsReportTheirStatusExceptForLocalhost()
         {
             Assert.Equal(HttpStatusCode.ServiceUnavailable, Status($"http://127.0.0.1:{ClosedPort()}/"));
-            Assert.Equal(HttpStatusCode.BadRequest, Status(_f.Http + "/401"));
-            Assert.Equal(HttpStatusCode.BadRequest, Status(_f.Http + "/500"));
+            Assert.Equal(HttpStatusCode.Unauthorized, Status(_f.Http + "/401"));
+            Assert.Equal(HttpStatusCode.InternalServerError, Status(_f.Http + "/500"));
             Assert.Null(Status($"http://localhost:{ClosedPort()}/"));
         }
 
@@ -133,6 +133,25 @@ namespace BraneTec.Tests
             Assert.Equal(1, Swipes(140));
             Assert.Equal(0, Swipes(110));
             Assert.Equal(1, Swipes(60));
+        }
+
+        [Fact]
+        public void AReplacedElementIsCleanedUpAndARemovedOneLeavesTheRendererWorking()
+        {
+            var calls = Looper.MainLooper.Invoke(() =>
+            {
+                var (old, next, calls) = (new AppWebView(), new AppWebView(), "");
+                old.RegisterChangeAction1(d => calls += "old ");
+                next.RegisterChangeAction1(d => calls += "next ");
+                var renderer = (IVisualElementRenderer)Activator.CreateInstance(Registrar.Registered.GetHandlerTypeForObject(old), Forms.Context);
+                renderer.SetElement(old);
+                renderer.SetElement(next);
+                old.InvokeChangeAction1("");
+                next.InvokeChangeAction1("");
+                renderer.SetElement(null);
+                return calls;
+            });
+            Assert.Equal("next ", calls);
         }
 
         /// <summary>An AppWebView of the url given its renderer as the platform does, on the loop; returns the native view.</summary>

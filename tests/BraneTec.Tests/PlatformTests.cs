@@ -124,12 +124,16 @@ namespace BraneTec.Tests
         [Fact]
         public void RennovanEntriesAndEditorsShowGreyTextWhileDisabled()
         {
-            foreach (var create in new Func<InputView>[] { () => new RennovanEntry(), () => new RennovanEditor() })
+            foreach (var (create, colour, expected) in new (Func<InputView>, Color, string)[]
+                     {
+                         (() => new RennovanEntry(), Color.Navy, "#000080"), (() => new RennovanEditor(), Color.Navy, "#000080"),
+                         (() => new RennovanEntry(), Color.Default, "#000000"), (() => new RennovanEditor(), Color.Default, "#000000")
+                     })
             {
                 var shown = Looper.MainLooper.Invoke(() =>
                 {
                     var view = create();
-                    view.TextColor = Color.Navy;
+                    view.TextColor = colour;
                     var renderer = (IVisualElementRenderer)Activator.CreateInstance(Registrar.Registered.GetHandlerTypeForObject(view), Forms.Context);
                     renderer.SetElement(view);
                     var control = (Android.Widget.EditText)renderer.NativeView;
@@ -139,7 +143,7 @@ namespace BraneTec.Tests
                     view.IsEnabled = true;
                     return colours + $", {control.TextColor}";
                 });
-                Assert.Equal("#000080, #888888, #000080", shown);
+                Assert.Equal($"{expected}, #888888, {expected}", shown);
             }
         }
     }

@@ -67,19 +67,19 @@ namespace WFMScheduleManager.Droid.Renderers
             // starts itself do not carry it.
             var headers = new Dictionary<string, string>
             {
-                { "API-Token", BaseElement.Token }
+                { "API-Token", BaseElement?.Token }
             };
 
             // Reloads the current page with the header; before anything has loaded, Url is null
-            // and nothing is reloaded.
-            if (Control.Url != null)
+            // and nothing is reloaded, nor is anything when the element is removed.
+            if (Control.Url != null && e.NewElement != null)
                 Control.LoadUrl(Control.Url, headers);
 
             if (e.OldElement != null)
             {
                 // Unsubscribe
                 Control.RemoveJavascriptInterface("jsBridge");
-                BaseElement.Cleanup();
+                ((AppWebView)e.OldElement).Cleanup();
             }
 
             if (e.NewElement != null)
@@ -99,7 +99,7 @@ namespace WFMScheduleManager.Droid.Renderers
             // Cleanup runs only on managed disposal, not from a finalizer.
             if (disposing)
             {
-                BaseElement.Cleanup();
+                BaseElement?.Cleanup();
             }
 
             base.Dispose(disposing);
@@ -157,6 +157,7 @@ namespace WFMScheduleManager.Droid.Renderers
                     var javascript = "javascript: " + item;
                     view.EvaluateJavascript(javascript, null);
                 }
+                base.OnPageStarted(view, url, favicon);
             }
 
             public override void OnPageFinished(Android.Webkit.WebView view, string url)
@@ -211,7 +212,7 @@ namespace WFMScheduleManager.Droid.Renderers
                 Android.Webkit.WebResourceResponse response)
             {
                 var code = response.StatusCode;
-                SendHttpStatus(new HttpStatusEventArgs(HttpStatusCode.BadRequest));
+                SendHttpStatus(new HttpStatusEventArgs((HttpStatusCode)code));
             }
 
             public override void OnReceivedSslError(Android.Webkit.WebView view, Android.Webkit.SslErrorHandler handler, SslError error)

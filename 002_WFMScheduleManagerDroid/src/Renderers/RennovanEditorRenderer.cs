@@ -45,7 +45,7 @@ namespace WFMScheduleManager.Droid.Renderers
         /// </summary>
         private void SetColors()
         {
-            Control.SetTextColor(Element.IsEnabled ? Element.TextColor.ToAndroid() : Android.Graphics.Color.Gray);
+            Control.SetTextColor(Element.IsEnabled ? Element.TextColor.ToAndroid(Xamarin.Forms.Color.Black) : Android.Graphics.Color.Gray);
             Control.SetBackgroundColor(Android.Graphics.Color.Transparent);
         }
 

@@ -42,7 +42,7 @@ namespace WFMScheduleManager.Droid.Renderers
 
 		private void SetColors()
         {
-			Control.SetTextColor(Element.IsEnabled ? Element.TextColor.ToAndroid() : Android.Graphics.Color.Gray);
+			Control.SetTextColor(Element.IsEnabled ? Element.TextColor.ToAndroid(Xamarin.Forms.Color.Black) : Android.Graphics.Color.Gray);
 			Control.SetBackgroundColor(Android.Graphics.Color.Transparent);
 		}
     

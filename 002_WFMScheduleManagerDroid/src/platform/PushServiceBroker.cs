@@ -169,7 +169,7 @@ namespace WFMScheduleManager.Droid.platform
                     //Android 7.1 (API 25) and below
                     if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.O)
                     {
-                        var builder = new Notification.Builder(this, NotificationChannelId)
+                        var builder = new Notification.Builder(this)
                             .SetContentTitle(title)
                             .SetSmallIcon(NotificationIcon)
                             .SetContentText(body)

@@ -174,11 +174,11 @@ namespace BraneTec.Common.Views.person
             DaysPicked = 0;
         }
 
-        private void GoToFrontView_OnTapped(object sender, EventArgs ex)
+        private async void GoToFrontView_OnTapped(object sender, EventArgs ex)
         {
             try
             {
-                NavigationService.NavigateTo("//main/home?route=0");
+                await NavigationService.NavigateTo("//main/home?route=0");
             }
             catch (Exception e)
             {

@@ -14,7 +14,7 @@ using BraneTec.Common.Views.person;
 using Splat;
 using Xamarin.Forms;
 using Command = Xamarin.Forms.Command;
-using ItemTappedEventArgs = DevExpress.XamarinForms.Navigation.ItemTappedEventArgs;
+using ItemTappedEventArgs = DevExpress.XamarinForms.Navigation.ItemHeaderTappedEventArgs;
 using MenuItem = Xamarin.Forms.MenuItem;
 
 namespace BraneTec.Common
@@ -51,11 +51,11 @@ namespace BraneTec.Common
             };
         }
 
-        private async void PinPageOnFinishPin(PinPageViewModel arg1, string arg2)
+        private async void PinPageOnFinishPin(PinPageViewModel viewModel, string info)
         {
 	        Current.FlyoutIsPresented = false;
 
-			if (arg1.AttemptsLeft <= 1)
+			if (viewModel.AttemptsLeft <= 1)
 			{
 				await Logout_Task();
 				return;

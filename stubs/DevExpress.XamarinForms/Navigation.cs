@@ -22,7 +22,7 @@ namespace DevExpress.XamarinForms.Navigation
     /// <summary>
     /// Named by an alias only; the stand-in raises no event with it.
     /// </summary>
-    public class ItemTappedEventArgs : EventArgs
+    public class ItemHeaderTappedEventArgs : EventArgs
     {
     }
 

@@ -20,9 +20,9 @@ namespace WFMScheduleManager.Droid.Renderers
             /// </summary>
             private readonly WeakReference<AppWebViewRenderer> _appWebViewRenderer;
 
-            public JsBridge(AppWebViewRenderer appenderer)
+            public JsBridge(AppWebViewRenderer renderer)
             {
-                _appWebViewRenderer = new WeakReference<AppWebViewRenderer>(appenderer);
+                _appWebViewRenderer = new WeakReference<AppWebViewRenderer>(renderer);
             }
 
             /// <summary>
@@ -32,15 +32,15 @@ namespace WFMScheduleManager.Droid.Renderers
             [Export("invokeAction1")]
             public void InvokeAction1(string data)
             {
-                if (_appWebViewRenderer != null && _appWebViewRenderer.TryGetTarget(out var hybridRenderer))
-                    hybridRenderer.BaseElement.InvokeChangeAction1(data);
+                if (_appWebViewRenderer != null && _appWebViewRenderer.TryGetTarget(out var renderer))
+                    renderer.BaseElement.InvokeChangeAction1(data);
             }
             [JavascriptInterface]
             [Export("invokeAction2")]
             public void InvokeAction2(string data)
             {
-                if (_appWebViewRenderer != null && _appWebViewRenderer.TryGetTarget(out var hybridRenderer))
-                    hybridRenderer.BaseElement.InvokeChangeAction2(data);
+                if (_appWebViewRenderer != null && _appWebViewRenderer.TryGetTarget(out var renderer))
+                    renderer.BaseElement.InvokeChangeAction2(data);
             }
         }
     }

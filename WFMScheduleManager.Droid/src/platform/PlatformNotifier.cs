@@ -64,9 +64,9 @@ namespace WFMScheduleManager.Droid.platform
         /// The Fullscreen and ForceNotFullscreen flags are always swapped together, so only one of
         /// them stays set.
         /// </summary>
-        public void SetStatusBar(bool bar)
+        public void SetStatusBar(bool visible)
         {
-            if (!bar)
+            if (!visible)
             {
                 MainActivity.Instance.Window?.AddFlags(WindowManagerFlags.Fullscreen);
                 MainActivity.Instance.Window?.ClearFlags(WindowManagerFlags.ForceNotFullscreen);                
@@ -89,9 +89,9 @@ namespace WFMScheduleManager.Droid.platform
         }
         
 
-        public void SetActionBar(bool bar = true)
+        public void SetActionBar(bool visible = true)
         {           
-           Xamarin.Forms.Forms.SetTitleBarVisibility(MainActivity.Instance, bar ? Xamarin.Forms.AndroidTitleBarVisibility.Default : Xamarin.Forms.AndroidTitleBarVisibility.Never);         
+           Xamarin.Forms.Forms.SetTitleBarVisibility(MainActivity.Instance, visible ? Xamarin.Forms.AndroidTitleBarVisibility.Default : Xamarin.Forms.AndroidTitleBarVisibility.Never);         
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Firebase.Messaging;
+using Splat;
 using BraneTec.Common;
 using BraneTec.Common.core.events;
 using BraneTec.Common.core.security;
@@ -29,11 +30,11 @@ namespace WFMScheduleManager.Droid.platform
         private const string Tag = "PushServiceBroker";
         private const string NotificationChannelId = "WFMScheduleManager_notification_channel";
         private const int NotificationIcon = 2131165387;
-        readonly Context _mContext;
+        readonly Context _context;
 
         public PushServiceBroker()
         {
-            _mContext = AndroidApp.Context;
+            _context = AndroidApp.Context;
         }
 
         public override void OnNewToken(string token)
@@ -126,8 +127,8 @@ namespace WFMScheduleManager.Droid.platform
             }
 
             // With no database service registered, events go to a new LocalDb.
-            var db = Splat.DependencyResolverMixins.GetService<IDatabaseService>(Splat.Locator.Current) ??  new LocalDb();
-            var ident = Splat.DependencyResolverMixins.GetService<IIdentityService>(Splat.Locator.Current);
+            var db = Locator.Current.GetService<IDatabaseService>() ??  new LocalDb();
+            var identityService = Locator.Current.GetService<IIdentityService>();
            
             // Deduplicated by EventId: an event already stored is neither saved nor broadcast
             // again.
@@ -139,7 +140,7 @@ namespace WFMScheduleManager.Droid.platform
                     await db.SaveEventAsync(info);
                     // Events are always saved, but listeners are told only when a user is signed
                     // in.
-                    if(ident is {IsAuthenticated: true})
+                    if(identityService is {IsAuthenticated: true})
                         MessagingCenter.Send((BraneTec.Common.App)ApplicationCore.Current, "EventInfo", info);
                 }
             }
@@ -163,11 +164,11 @@ namespace WFMScheduleManager.Droid.platform
                         pendingIntent = PendingIntent.GetActivity(this, 100, intent, PendingIntentFlags.Mutable);
                     }
                     else {
-                        pendingIntent = PendingIntent.GetActivity(_mContext, 100, intent, PendingIntentFlags.OneShot);
+                        pendingIntent = PendingIntent.GetActivity(_context, 100, intent, PendingIntentFlags.OneShot);
                     }
 
                     //Android 7.1 (API 25) and below
-                    if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.O)
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                     {
                         var builder = new Notification.Builder(this)
                             .SetContentTitle(title)
@@ -185,21 +186,21 @@ namespace WFMScheduleManager.Droid.platform
                         // If several known keys are present, the last one enumerated wins and only
                         // its value is copied into the intent.
                         var hasKey = false;
-                        var dataKeys = string.Empty;
+                        var dataKey = string.Empty;
                         foreach (var key in data.Keys)
                         {
                             switch (key)
                             {
                                 case "PersonAssignmentPushInfo":
-                                    dataKeys = key;
+                                    dataKey = key;
                                     hasKey = true;
                                     break;
                                 case "WorkflowControlSetPushEvent":
-                                    dataKeys = key;
+                                    dataKey = key;
                                     hasKey = true;
                                     break;
                                 case "PersonActivityTrigger":
-                                    dataKeys = key;
+                                    dataKey = key;
                                     hasKey = true;
                                     break;
                                 default:
@@ -210,7 +211,7 @@ namespace WFMScheduleManager.Droid.platform
                         // keys is present.
                         if (hasKey)
                         {
-                            intent.PutExtra(dataKeys, data[dataKeys]);
+                            intent.PutExtra(dataKey, data[dataKey]);
                             // The pending intent made above copied the intent without the extra: update it.
                             pendingIntent = PendingIntent.GetActivity(this, 100, intent, PendingIntentFlags.UpdateCurrent | ((int) Build.VERSION.SdkInt >= 31 ? PendingIntentFlags.Mutable : PendingIntentFlags.OneShot));
                             var builder = new Notification.Builder(this, NotificationChannelId)

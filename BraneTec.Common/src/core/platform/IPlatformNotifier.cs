@@ -13,13 +13,13 @@ namespace BraneTec.Common.core.platform
 
         void ApplyTheme(string newTheme);
 
-        void SetStatusBar(bool bar);
+        void SetStatusBar(bool visible);
 
         void SetStatusBarColor(Color color);
 
         void SetNavigationBarColor(Color background, Color foreground);
 
-        void SetActionBar(bool bar = true);
+        void SetActionBar(bool visible = true);
 
         void SetDeviceOrientation(bool isPortrait = true);
     }

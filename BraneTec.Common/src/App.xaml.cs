@@ -121,7 +121,7 @@ namespace BraneTec.Common
         /// This is async void, so the constructor does not wait for it. The outer catch swallows
         /// every failure, which leaves the Shell on its first page.
         /// </summary>
-        private async void Init(string route = null, DateTime newDte = default)
+        private async void Init(string route = null, DateTime newDate = default)
         {
             try
             {
@@ -157,8 +157,8 @@ namespace BraneTec.Common
                 }
 
                 // A default DateTime means no date was given and stands for today.
-                if (newDte.Equals(default(DateTime))) newDte = DateTime.Today;
-                _identityService.ViewDate = newDte;
+                if (newDate.Equals(default(DateTime))) newDate = DateTime.Today;
+                _identityService.ViewDate = newDate;
 
                 if (_identityService.IsAuthenticated)
                 {

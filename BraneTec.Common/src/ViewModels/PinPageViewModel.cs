@@ -28,7 +28,7 @@ namespace BraneTec.Common.ViewModels
         private string _pText0, _pText1, _pText2, _pText3;
         private string _back;
 
-        private bool _isKeybordEnabled, _isIndicatorEnabled;
+        private bool _isKeyboardEnabled, _isIndicatorEnabled;
 
         public static event Action<PinPageViewModel, string> ActionLogin;
 
@@ -144,10 +144,10 @@ namespace BraneTec.Common.ViewModels
 
         public bool IsKeyboardEnabled
         {
-            get => _isKeybordEnabled;
+            get => _isKeyboardEnabled;
             set
             {
-                SetProperty(ref _isKeybordEnabled, value);
+                SetProperty(ref _isKeyboardEnabled, value);
                 ((Command)KeyPressed).ChangeCanExecute();
             }
         }

@@ -51,8 +51,8 @@ namespace BraneTec.Common.Views
 
         public void ShowUpdateInfo()
         {
-            const string talkToDeveloperDevice = "Доступна новая версия";
-            ShowSnackBarMessage(talkToDeveloperDevice, IdentityService.MainBackgroundColor.ToHex(), IdentityService.MainTextColor.ToHex());
+            const string newVersionMessage = "Доступна новая версия";
+            ShowSnackBarMessage(newVersionMessage, IdentityService.MainBackgroundColor.ToHex(), IdentityService.MainTextColor.ToHex());
         }
 
         public void ShowToast(string message, string backColor, string textColor = "#fff") =>

@@ -89,7 +89,7 @@ namespace BraneTec.Common.Services.Data
                 var id = person.PersonCode;
                 if (id.Equals(default)) return 0;
 
-                var del = await _database.DeleteAllAsync<UserProfile>();
+                await _database.DeleteAllAsync<UserProfile>();
                 
                 var insert = await _database.InsertAsync(person);
 
@@ -238,10 +238,10 @@ namespace BraneTec.Common.Services.Data
         {
             try
             {
-                var allItems = await _database.Table<EventInfo>()
+                var count = await _database.Table<EventInfo>()
                     .CountAsync(i => i.Status);
 
-                return allItems;
+                return count;
             }
             catch (Exception e)
             {

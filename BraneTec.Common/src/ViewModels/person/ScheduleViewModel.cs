@@ -44,11 +44,11 @@ namespace BraneTec.Common.ViewModels.person
             }
         }
 
-        bool _is_group_visible;
+        bool _isGroupVisible;
         public bool IsGroupVisible
         {
-            get { return _is_group_visible; }
-            set { SetProperty(ref this._is_group_visible, value); }
+            get { return _isGroupVisible; }
+            set { SetProperty(ref this._isGroupVisible, value); }
         }
 
         public int CachedIndex { get; set; }

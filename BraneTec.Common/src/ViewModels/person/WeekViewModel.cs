@@ -83,8 +83,7 @@ namespace BraneTec.Common.ViewModels.person
                     .AddQuery("timezone", IdentityService.UserIdentity.PersonIdentity.time_zone_code ?? "");
                 uri = uri.AddQuery("date", String.Format("{0:yyyy-MM-dd}", _viewDate));
 
-                Guid selectedPerson = SelectedPerson;
-                if (!selectedPerson.Equals(new Guid()))
+                if (!SelectedPerson.Equals(new Guid()))
                 {
                     uri = uri.AddQuery("selectedPerson", String.Format("{0}", SelectedPerson));
                 }

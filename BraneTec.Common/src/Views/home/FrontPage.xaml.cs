@@ -45,11 +45,11 @@ namespace BraneTec.Common.Views.home
             set
             {
                 this.route = Uri.UnescapeDataString(value ?? string.Empty);
-                if (int.TryParse(this.route, out int frt))
+                if (int.TryParse(this.route, out int tabIndex))
                 {
-                    this.frontTab = frt;
+                    this.frontTab = tabIndex;
 
-                    this.schSelector.SelectedItemIndex = frt;
+                    this.schSelector.SelectedItemIndex = tabIndex;
                 }
             }
         }
@@ -61,10 +61,10 @@ namespace BraneTec.Common.Views.home
                 if (string.IsNullOrEmpty(value))
                     return;
 
-                if (int.TryParse(value.Replace("/home", string.Empty), out int frt))
+                if (int.TryParse(value.Replace("/home", string.Empty), out int subTabIndex))
                 {
-                    this.subroute = $"{frt}";
-                    this._subroute = frt;
+                    this.subroute = $"{subTabIndex}";
+                    this._subroute = subTabIndex;
 
                     this.SelectView(1);
                 }
@@ -85,11 +85,11 @@ namespace BraneTec.Common.Views.home
             this.SelectView(selection.Index);
         }
 
-        private async void SelectView(int route = 0)
+        private async void SelectView(int tabIndex = 0)
         {
             await Device.InvokeOnMainThreadAsync(() =>
             {
-                switch (route)
+                switch (tabIndex)
                 {
                     case 0:
                         this.dbView?.PageAppearing();

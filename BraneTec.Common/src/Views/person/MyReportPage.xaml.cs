@@ -174,13 +174,13 @@ namespace BraneTec.Common.Views.person
             DaysPicked = 0;
         }
 
-        private async void GoToFrontView_OnTapped(object sender, EventArgs ex)
+        private async void GoToFrontView_OnTapped(object sender, EventArgs e)
         {
             try
             {
                 await NavigationService.NavigateTo("//main/home?route=0");
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using BraneTec.Common.Models;
 using BraneTec.Common.Services.Identity;
 using BraneTec.Common.Services.Routing;
 using Splat;
@@ -31,7 +32,7 @@ namespace BraneTec.Common.Views.person
         {
             base.OnAppearing();
             
-            orgSelector.SelectedItemIndex = IdentityService.Teams.TreeType != 0 ? 1 : 0;
+            orgSelector.SelectedItemIndex = IdentityService.Teams.TreeType != TreeType.Orgstructure ? 1 : 0;
 
             SelectTab(orgSelector.SelectedItemIndex);
         }

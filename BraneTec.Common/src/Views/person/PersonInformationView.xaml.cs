@@ -40,7 +40,6 @@ namespace BraneTec.Common.Views.person
             Uri myUri = new Uri(IdentityService.CurrentProfile.ServiceUrls + "/Person/PersonInfo");
             ViewModel.Url = new UrlWebViewSource { Url = myUri.AbsoluteUri };
             ViewModel.IsIndicatorEnabled = true;
-            ViewModel.IsIndicatorEnabled = true;
         }
         private void WebView_OnPageFinished(object sender, EventArgs e)
         {

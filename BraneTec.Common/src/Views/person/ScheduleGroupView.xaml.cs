@@ -57,13 +57,13 @@ namespace BraneTec.Common.Views.person
             }
         }
 
-        private async void GetSelectedPerson(string dateInfo)
+        private async void GetSelectedPerson(string personInfo)
         {
             try
             {
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {
-                    var person = JsonConvert.DeserializeObject<SelectedGroupPersonObject>(dateInfo).PersonDay;
+                    var person = JsonConvert.DeserializeObject<SelectedGroupPersonObject>(personInfo).PersonDay;
                     ViewModel.PersonDay = person;
                     IdentityService.CurrentProfile.SelectedPerson = person.PersonCode;
                     IdentityService.CurrentProfile.SelectedAdAccount = person.AdAccount;

@@ -151,15 +151,15 @@ namespace BraneTec.Common.Views.person
                 }
 
                 // update the scheduler:
-                var firstPass = new DateTime(info.StartDate.Year, info.StartDate.Month, 1);
-                var firstDateTimeOfTheMonth = firstPass;
-                if (firstPass.DayOfWeekS(DayOfWeek.Monday) != 0)
+                var firstDayOfMonth = new DateTime(info.StartDate.Year, info.StartDate.Month, 1);
+                var firstDateTimeOfTheMonth = firstDayOfMonth;
+                if (firstDayOfMonth.DayOfWeekS(DayOfWeek.Monday) != 0)
                 {
-                    var offset = firstPass.DayOfWeekS(DayOfWeek.Monday);
+                    var offset = firstDayOfMonth.DayOfWeekS(DayOfWeek.Monday);
                     firstDateTimeOfTheMonth = firstDateTimeOfTheMonth.AddDays(-offset);
                 }
 
-                var lastDateTimeOfTheMonth = firstPass.AddDays(DateTime.DaysInMonth(firstPass.Year, firstPass.Month));
+                var lastDateTimeOfTheMonth = firstDayOfMonth.AddDays(DateTime.DaysInMonth(firstDayOfMonth.Year, firstDayOfMonth.Month));
 
                 if (firstDateTimeOfTheMonth.Date <= IdentityService.ViewDate.Date && lastDateTimeOfTheMonth.Date >= IdentityService.ViewDate)
                 {

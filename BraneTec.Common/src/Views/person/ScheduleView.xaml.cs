@@ -50,7 +50,7 @@ namespace BraneTec.Common.Views.person
             ViewModel.SelectedTabIndex += TabChanged;
         }
 
-        private async void LoginEvent( PinPageViewModel scheduleView, string arg )
+        private async void LoginEvent( PinPageViewModel sender, string arg )
         {
             await Device.InvokeOnMainThreadAsync( CompileTabs );
         }

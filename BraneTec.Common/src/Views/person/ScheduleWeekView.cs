@@ -149,9 +149,9 @@ namespace BraneTec.Common.Views.person
                 }
 
                 var startWeekDay = info.StartDate.AddDays(-info.StartDate.DayOfWeekS(DayOfWeek.Monday));
-                var endweekday = startWeekDay.AddDays(6);
+                var endWeekDay = startWeekDay.AddDays(6);
 
-                if (startWeekDay.Date <= IdentityService.ViewDate.Date && endweekday.Date >= IdentityService.ViewDate)
+                if (startWeekDay.Date <= IdentityService.ViewDate.Date && endWeekDay.Date >= IdentityService.ViewDate)
                 {
                     await Device.InvokeOnMainThreadAsync(() =>
                     {

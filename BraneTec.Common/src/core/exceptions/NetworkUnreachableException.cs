@@ -8,8 +8,8 @@ namespace BraneTec.Common.core.exceptions
         {
         }
 
-        public NetworkUnreachableException(string e)
-            : base(e)
+        public NetworkUnreachableException(string message)
+            : base(message)
         {
         }
 
@@ -17,8 +17,8 @@ namespace BraneTec.Common.core.exceptions
         /// The second argument becomes InnerException, keeping the underlying failure and its stack
         /// trace.
         /// </summary>
-        public NetworkUnreachableException(string em, Exception e)
-            : base(em, e)
+        public NetworkUnreachableException(string message, Exception innerException)
+            : base(message, innerException)
         {
         }
     }

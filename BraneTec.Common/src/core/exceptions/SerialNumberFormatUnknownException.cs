@@ -8,16 +8,16 @@ namespace BraneTec.Common.core.exceptions
         {
         }
 
-        public SerialNumberFormatUnknownException(string e)
-            : base(e)
+        public SerialNumberFormatUnknownException(string message)
+            : base(message)
         {
         }
 
         /// <summary>
         /// The second argument becomes InnerException, keeping the failure that triggered this one.
         /// </summary>
-        public SerialNumberFormatUnknownException(string em, Exception e)
-            : base(em, e)
+        public SerialNumberFormatUnknownException(string message, Exception innerException)
+            : base(message, innerException)
         {
         }
     }

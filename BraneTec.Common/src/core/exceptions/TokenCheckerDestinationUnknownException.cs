@@ -8,13 +8,13 @@ namespace BraneTec.Common.core.exceptions
         {
         }
 
-        public TokenCheckerDestinationUnknownException(string e)
-            : base(e)
+        public TokenCheckerDestinationUnknownException(string message)
+            : base(message)
         {
         }
 
-        public TokenCheckerDestinationUnknownException(string e, Exception innerException)
-            : base(e, innerException)
+        public TokenCheckerDestinationUnknownException(string message, Exception innerException)
+            : base(message, innerException)
         {
         }
     }

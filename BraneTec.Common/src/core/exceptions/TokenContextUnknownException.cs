@@ -8,13 +8,13 @@ namespace BraneTec.Common.core.exceptions
         {
         }
 
-        public TokenContextUnknownException(string e)
-            : base(e)
+        public TokenContextUnknownException(string message)
+            : base(message)
         {
         }
 
-        public TokenContextUnknownException(string e, Exception innerException)
-            : base(e, innerException)
+        public TokenContextUnknownException(string message, Exception innerException)
+            : base(message, innerException)
         {
         }
     }

@@ -12,13 +12,13 @@ namespace BraneTec.Common.core.exceptions
         {
         }
 
-        public TokenFormatUnknownException(string e)
-            : base(e)
+        public TokenFormatUnknownException(string message)
+            : base(message)
         {
         }
 
-        public TokenFormatUnknownException(string e, Exception innerException)
-            : base(e, innerException)
+        public TokenFormatUnknownException(string message, Exception innerException)
+            : base(message, innerException)
         {
 
         }

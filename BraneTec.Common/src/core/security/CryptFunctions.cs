@@ -71,8 +71,7 @@ public class CryptFunctions : DataConvertor, IDisposable
  
         var securePassword = new SecureString();
  
-        var values = password;
-        foreach (var c in values)
+        foreach (var c in password)
         {
             securePassword.AppendChar(c);
         }

@@ -56,11 +56,11 @@ public abstract class DataConvertor : IDataConvertor
         }
     }
     
-    public T? ObjectFromEString<T>(string clipText, bool compressed = true)
+    public T? ObjectFromEString<T>(string cipherText, bool compressed = true)
     {
         try
         {
-            return ConvertToObject<T>(BytesFromEString(clipText, compressed));
+            return ConvertToObject<T>(BytesFromEString(cipherText, compressed));
         }
         catch (Exception e)
         {
@@ -360,7 +360,7 @@ public abstract class DataConvertor : IDataConvertor
         }
         catch (Exception e)
         {
-            throw new Exception($"ConvertToObject cannot execute", e);
+            throw new Exception("ConvertToObject cannot execute", e);
         }
     }
     
@@ -372,7 +372,7 @@ public abstract class DataConvertor : IDataConvertor
         }
         catch (Exception e)
         {
-            throw new Exception($"CheckPass cannot execute", e);
+            throw new Exception("CheckPass cannot execute", e);
         }
     }
     

@@ -9,7 +9,7 @@ public interface IDataConvertor
 
     string EStringFromObject(object obj, bool compressed = true);
 
-    T? ObjectFromEString<T>(string clipText, bool compressed = true);
+    T? ObjectFromEString<T>(string cipherText, bool compressed = true);
 
     string StringToEString(string plainText, bool compressed = true);
 

@@ -59,12 +59,12 @@ public static class Win32Authentication
 
         public static bool AuthenticateUser(string userName, string password)
         {
-            var domain = (string?) null;
-            string[] x = userName.Split('\\');
-            if (x.Length == 2)
+            string? domain = null;
+            string[] parts = userName.Split('\\');
+            if (parts.Length == 2)
             {
-                domain = x[0];
-                userName = x[1];
+                domain = parts[0];
+                userName = parts[1];
             }
 
             if (LogonUser(userName, domain, password, LogonType.Network,
